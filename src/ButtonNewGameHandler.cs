@@ -1,0 +1,36 @@
+using UnityEngine;
+
+// ボタンハンドラ
+public class ButtonNewGameHandler : MonoBehaviour
+{
+	private GameObject m_titleGameObject;
+	private TitleScript m_titleScript;
+
+	void Start()
+	{
+		m_titleGameObject = GameObject.Find("TitleGameObject");
+		if (m_titleGameObject != null)
+		{
+			m_titleScript = m_titleGameObject.GetComponent<TitleScript>();
+		}
+	}
+
+	void Update()
+	{
+	}
+
+	// ボタン押下
+	public void OnClick()
+	{
+		if (FadeManager.IsFadeMode)
+		{
+			return;
+		}
+
+		if (m_titleScript != null)
+		{
+			m_titleScript.PlayButtonSE();
+			m_titleScript.SwitchTitleMode(TitleScript.TitleMode.StageSelect);
+		}
+	}
+}
