@@ -43,14 +43,14 @@ public class AudioFileLoader {
 		m_hasError = false;
 		m_isDone = false;
 
-		string path = Path.Combine(Application.persistentDataPath, "BGM\\" + shortname + ".wav");
+		string path = Path.Combine(Application.persistentDataPath, "BGM/" + shortname + ".wav");
 		AudioType audioType = AudioType.WAV;
 		if (!File.Exists(path)) {
-			path = Path.Combine(Application.persistentDataPath, "BGM\\" + shortname + ".ogg");
+			path = Path.Combine(Application.persistentDataPath, "BGM/" + shortname + ".ogg");
 			audioType = AudioType.OGGVORBIS;
 		}
 		if (!File.Exists(path)) {
-			path = Path.Combine(Application.persistentDataPath, "BGM\\" + shortname + ".mp3");
+			path = Path.Combine(Application.persistentDataPath, "BGM/" + shortname + ".mp3");
 			audioType = AudioType.MPEG;
 		}
 
@@ -80,15 +80,15 @@ public class AudioFileLoader {
 		}
 
 		if (!File.Exists(path)) {
-			path = Path.Combine(Application.dataPath, "..\\BGM\\" + shortname + ".wav");
+			path = Path.Combine(Application.dataPath, "../BGM/" + shortname + ".wav");
 			audioType = AudioType.WAV;
 		}
 		if (!File.Exists(path)) {
-			path = Path.Combine(Application.dataPath, "..\\BGM\\" + shortname + ".ogg");
+			path = Path.Combine(Application.dataPath, "../BGM/" + shortname + ".ogg");
 			audioType = AudioType.OGGVORBIS;
 		}
 		if (!File.Exists(path)) {
-			path = Path.Combine(Application.dataPath, "..\\BGM\\" + shortname + ".mp3");
+			path = Path.Combine(Application.dataPath, "../BGM/" + shortname + ".mp3");
 			audioType = AudioType.MPEG;
 		}
 

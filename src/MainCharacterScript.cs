@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using UnityEngine.Tilemaps;
 using UnityEngine.SceneManagement;
 using UnityStandardAssets.CrossPlatformInput;
-using Message;
+using static Message;
 
 /// <summary>
 /// Drives one character: reads input or follows the main character, integrates velocity in dot

@@ -131,7 +131,7 @@ public class TitleScript : MonoBehaviour
 			catch (System.Exception)
 			{
 			}
-			LoadExternalStageFiles(Path.Combine(Application.dataPath, "..\\stage"));
+			LoadExternalStageFiles(Path.Combine(Application.dataPath, "../stage"));
 
 			// Android用のストレージのパス
 			string externalpath = "/storage/emulated/0";
@@ -153,7 +153,7 @@ public class TitleScript : MonoBehaviour
 
 			try
 			{
-				DirectoryInfo dir = new DirectoryInfo(Path.Combine(Application.dataPath, "..\\stage"));
+				DirectoryInfo dir = new DirectoryInfo(Path.Combine(Application.dataPath, "../stage"));
 				FileInfo[] info = dir.GetFiles("*.txt");
 				for (int count = 0; count < info.Length; count++)
 				{
@@ -463,15 +463,15 @@ public class TitleScript : MonoBehaviour
 			string authPath = Path.Combine(Application.dataPath, "auth.txt");
 			if ( !File.Exists(authPath) )
 			{
-				authPath = Path.Combine(Application.dataPath, "..\\auth.txt");
+				authPath = Path.Combine(Application.dataPath, "../auth.txt");
 			}
 			if (!File.Exists(authPath))
 			{
-				authPath = Path.Combine(Application.persistentDataPath, "..\\auth.txt");
+				authPath = Path.Combine(Application.persistentDataPath, "../auth.txt");
 			}
 			if (!File.Exists(authPath))
 			{
-				authPath = Path.Combine(Application.persistentDataPath, "..\\auth.txt");
+				authPath = Path.Combine(Application.persistentDataPath, "../auth.txt");
 			}
 			if ( File.Exists(authPath) )
 			{
