@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// 各テストは空の作業フォルダで、開始プログラムと同じようにシーン "title" から始める
+public abstract class GameTest : IDisposable
+{
+	private readonly string m_oldDirectory = Directory.GetCurrentDirectory();
+	protected readonly string Folder = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+
+	protected GameTest()
+	{
+		Directory.CreateDirectory(Folder);
+		Directory.SetCurrentDirectory(Folder);
+		Engine.Reset();
+		SetStatic(typeof(TitleScript), "s_authskip", false);
+		SetStatic(typeof(FadeManager), "s_isFadeMode", false);
+		((List<string[]>)GetStatic(typeof(TitleScript), "s_stageDataList")).Clear();
+		((List<string>)GetStatic(typeof(TitleScript), "s_stageNameList")).Clear();
+		Main.s_stageFileName = "";
+		Main.s_stageData = new string[0];
+		Program.Paced = false;
+	}
+
+	public void Dispose()
+	{
+		Directory.SetCurrentDirectory(m_oldDirectory);
+		Directory.Delete(Folder, true);
+	}
+
+	protected static object GetStatic(Type type, string name)
+	{
+		return type.GetField(name, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).GetValue(null);
+	}
+
+	protected static void SetStatic(Type type, string name, object value)
+	{
+		type.GetField(name, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).SetValue(null, value);
+	}
+
+	// 認証を通った後の状態（コード自身が認証成功時に設定する値）
+	protected void StartBehindCheck()
+	{
+		SetStatic(typeof(TitleScript), "s_authskip", true);
+		Program.Start();
+	}
+
+	// 開始プログラムの命令を順に実行し、show の出力を返す
+	protected string Run(params string[] commands)
+	{
+		StringWriter output = new StringWriter();
+		foreach (string command in commands)
+		{
+			Program.Execute(command, output);
+		}
+		return output.ToString();
+	}
+
+	protected static T Find<T>(string path)
+	{
+		GameObject obj = GameObject.Find(path);
+		return obj == null ? default(T) : obj.GetComponent<T>();
+	}
+}
