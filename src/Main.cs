@@ -986,6 +986,7 @@ public class Main : MonoBehaviour
 
                             fieldInfo.fieldId = FieldInfo.eFieldID.Default;
                             fieldInfo.fieldName = fieldName;
+                            fieldInfo.fieldTimeExtension = fieldTime;
                             fieldInfo.fieldWidth = fieldWidth;
                             fieldInfo.fieldHeight = fieldHeight;
                             fieldInfo.useBeforeFieldAutoOffset = true;
@@ -1162,6 +1163,7 @@ public class Main : MonoBehaviour
             for (int i = 0; i < m_fields.Count - 1; i++)
             {
                 m_fields[i].GetComponent<FieldInfo>().nextField = m_fields[i+1];
+                m_fields[i+1].GetComponent<FieldInfo>().beforeField = m_fields[i];
             }
             // With no valid field parsed, m_fields is empty and this index throws. Start catches
             // that as a read failure.

@@ -112,7 +112,7 @@ namespace UnityEngine.Networking
 					downloadHandler.text = web ? await s_client.GetStringAsync(m_url) : File.ReadAllText(path);
 					if (downloadHandler is DownloadHandlerAudioClip audio)
 					{
-						audio.m_clip = new AudioClip(Path.GetFileNameWithoutExtension(path));
+						audio.m_clip = new AudioClip(Path.GetFileName(path));
 					}
 				}
 				catch (Exception e)
