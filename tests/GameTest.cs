@@ -17,6 +17,12 @@ public abstract class GameTest : IDisposable
 	{
 		Directory.CreateDirectory(Folder);
 		Directory.SetCurrentDirectory(Folder);
+		Restart();
+	}
+
+	// 新しく起動したときの状態に戻す（保存値はファイルから読み直す）
+	protected static void Restart()
+	{
 		Engine.Reset();
 		SetStatic(typeof(TitleScript), "s_authskip", false);
 		SetStatic(typeof(FadeManager), "s_isFadeMode", false);
@@ -59,6 +65,23 @@ public abstract class GameTest : IDisposable
 			Program.Execute(command, output);
 		}
 		return output.ToString();
+	}
+
+	// 条件が満たされるまでフレームを進める（Web やファイルの読み込みは別スレッドで進む）
+	protected void WaitFor(Func<bool> condition, int maxFrames = 2000)
+	{
+		for (int frame = 0; !condition(); frame++)
+		{
+			Assert.True(frame < maxFrames, "timed out");
+			Run("wait 1");
+			System.Threading.Thread.Sleep(1);
+		}
+	}
+
+	// タイトルから「はじめから」でステージ選択画面へ
+	protected void ToStageSelect()
+	{
+		Run("press Return", "wait 1", "click CanvasMain/PanelMainMenu/ButtonNewGame");
 	}
 
 	protected static T Find<T>(string path)

@@ -52,6 +52,7 @@ namespace UnityEngine
 			Time.timeScale = 1;
 			QuitRequested = false;
 			EventSystem.current.m_selected = null;
+			EventSystem.current.m_pointer = null;
 			PlayerPrefs.s_values = null;
 		}
 

@@ -1,6 +1,6 @@
 // Stand-in for Unity's audio (AudioSource, AudioClip) and web requests (UnityEngine.Networking):
 // requests read local files or go over System.Net.Http; sound output is a device, so clips are
-// only named and their plays recorded.
+// only named after their file and their plays recorded.
 using System;
 using System.IO;
 using System.Net.Http;
@@ -112,7 +112,8 @@ namespace UnityEngine.Networking
 					downloadHandler.text = web ? await s_client.GetStringAsync(m_url) : File.ReadAllText(path);
 					if (downloadHandler is DownloadHandlerAudioClip audio)
 					{
-						audio.m_clip = new AudioClip(Path.GetFileName(path));
+						// 名前はファイルのパス（作業フォルダからの相対）
+						audio.m_clip = new AudioClip(web ? Path.GetFileName(path) : Path.GetRelativePath(Directory.GetCurrentDirectory(), path));
 					}
 				}
 				catch (Exception e)

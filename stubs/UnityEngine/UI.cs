@@ -75,6 +75,7 @@ namespace UnityEngine.EventSystems
 	{
 		public static readonly EventSystem current = new EventSystem();
 		internal GameObject m_selected;
+		internal Action m_pointer;
 
 		public GameObject currentSelectedGameObject
 		{
@@ -95,6 +96,9 @@ namespace UnityEngine.EventSystems
 		// キー操作：矢印でフォーカス移動、Return/Space でボタン、左右でスライダー
 		internal void Process()
 		{
+			Action pointer = m_pointer;
+			m_pointer = null;
+			pointer?.Invoke();
 			Selectable selected = Usable(m_selected);
 			if (selected == null)
 			{
@@ -132,31 +136,37 @@ namespace UnityEngine.EventSystems
 			}
 		}
 
-		// マウスでのクリック：押したボタンにフォーカスが移ってから onClick
+		// 次のフレームのマウスでのクリック：押したボタンにフォーカスが移ってから onClick
 		public static void Click(GameObject obj)
 		{
-			Selectable selectable = Usable(obj);
-			if (selectable != null)
+			current.m_pointer = () =>
 			{
-				selectable.Select();
-				(selectable as Button)?.onClick.Invoke();
-			}
+				Selectable selectable = Usable(obj);
+				if (selectable != null)
+				{
+					selectable.Select();
+					(selectable as Button)?.onClick.Invoke();
+				}
+			};
 		}
 
-		// マウスでスライダーを動かして離す
+		// 次のフレームでマウスでスライダーを動かして離す
 		public static void Slide(GameObject obj, float value)
 		{
-			if (Usable(obj) is Slider slider)
+			current.m_pointer = () =>
 			{
-				slider.Select();
-				Engine.SetMouseButton(true);
-				slider.value = value;
-				Engine.SetMouseButton(false);
-				foreach (IPointerUpHandler handler in obj.GetComponents<IPointerUpHandler>())
+				if (Usable(obj) is Slider slider)
 				{
-					handler.OnPointerUp(new PointerEventData(current));
+					slider.Select();
+					Engine.SetMouseButton(true);
+					slider.value = value;
+					Engine.SetMouseButton(false);
+					foreach (IPointerUpHandler handler in obj.GetComponents<IPointerUpHandler>())
+					{
+						handler.OnPointerUp(new PointerEventData(current));
+					}
 				}
-			}
+			};
 		}
 	}
 }
