@@ -161,6 +161,8 @@ public static class Scenes
 		GameObject cameraObject = Make("Main Camera");
 		CameraScript cameraScript = cameraObject.AddComponent<CameraScript>();
 		cameraScript.cam = cameraObject.AddComponent<Camera>();
+		// 背景は半分の速さで流れる
+		cameraScript.BGND_scrollSpeed = new Vector2(0.5f, 0);
 		GameObject panelFade = Make("PanelFade");
 		panelFade.AddComponent<Image>().color = Color.black;
 		cameraScript.pnlFade = panelFade;

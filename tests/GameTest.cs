@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -30,6 +31,8 @@ public abstract class GameTest : IDisposable
 		((List<string>)GetStatic(typeof(TitleScript), "s_stageNameList")).Clear();
 		Main.s_stageFileName = "";
 		Main.s_stageData = new string[0];
+		Main.s_stageScoreKey = "";
+		Main.s_stageScoreData = new PlayerPrefsKey.ScoreData("");
 		Program.Paced = false;
 	}
 
@@ -82,6 +85,44 @@ public abstract class GameTest : IDisposable
 	protected void ToStageSelect()
 	{
 		Run("press Return", "wait 1", "click CanvasMain/PanelMainMenu/ButtonNewGame");
+	}
+
+	// タイトルでステージを選んでスタートし、シーン "main" の開幕が終わるまで進める（null はテストコース）
+	protected void Play(string stageText = null, bool waitOpening = true)
+	{
+		StartBehindCheck();
+		ToStageSelect();
+		if (stageText != null)
+		{
+			Find<TitleScript>("TitleGameObject").PushStageData(stageText);
+			Run("press UpArrow", "press UpArrow", "press UpArrow", "press Return");
+		}
+		Run("click CanvasMain/PanelStageSelect/ButtonStartGame");
+		WaitFor(() => Engine.SceneName == "main");
+		Run("wait 1");
+		if (waitOpening)
+		{
+			WaitFor(() => Main.GamePhaseIndex == Main.eGamePhase.Field1);
+		}
+	}
+
+	// 規則のテスト用：ステージの行をそのまま渡してシーン "main" を始める（null はテストコース）
+	protected void PlayLines(params string[] stageData)
+	{
+		Main.s_stageData = stageData;
+		Engine.LoadScene("main");
+		Run("wait 1");
+	}
+
+	// 非アクティブなものも含めて名前で探す
+	protected static GameObject Any(string name)
+	{
+		return Engine.AllObjects(false).First(obj => obj.name == name);
+	}
+
+	protected static MainCharacterScript Player
+	{
+		get { return Main.MainCharacter; }
 	}
 
 	protected static T Find<T>(string path)
