@@ -29,6 +29,8 @@ public abstract class GameTest : IDisposable
 		SetStatic(typeof(FadeManager), "s_isFadeMode", false);
 		((List<string[]>)GetStatic(typeof(TitleScript), "s_stageDataList")).Clear();
 		((List<string>)GetStatic(typeof(TitleScript), "s_stageNameList")).Clear();
+		SetStatic(typeof(Main), "s_pauseGame", false);
+		SetStatic(typeof(Main), "s_pauseGame_lastTimerEnable", false);
 		Main.s_stageFileName = "";
 		Main.s_stageData = new string[0];
 		Main.s_stageScoreKey = "";
