@@ -117,7 +117,7 @@ public static class Program
 		return color.r == 0.8f && color.g == 0.5f && color.b == 0 ? " (orange)" : "";
 	}
 
-	// 画面の内容：シーン名、表示中の文字、フォーカス、スプライトの位置、鳴った音
+	// 画面の内容：シーン名、表示中の文字、フォーカス、スプライトの位置、鳴っている曲と前回から鳴った効果音
 	public static void Show(TextWriter output)
 	{
 		output.WriteLine("scene: " + Engine.SceneName);
@@ -138,6 +138,7 @@ public static class Program
 				output.WriteLine("sprite " + PathOf(obj) + ": " + obj.transform.position + (sprite.enabled ? "" : " (hidden)"));
 			}
 		}
+		output.WriteLine("playing: " + string.Join(", ", Engine.AllObjects(true).SelectMany(obj => obj.GetComponents<AudioSource>()).Where(source => source.isPlaying).Select(source => source.clip.name)));
 		output.WriteLine("played: " + string.Join(", ", Engine.TakePlayedClips()));
 	}
 }

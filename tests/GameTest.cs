@@ -83,6 +83,16 @@ public abstract class GameTest : IDisposable
 		}
 	}
 
+	// フレームを一つずつ進め、そのたびに each を呼ぶ
+	protected void WaitFrames(int frames, Action each)
+	{
+		for (int i = 0; i < frames; i++)
+		{
+			Run("wait 1");
+			each();
+		}
+	}
+
 	// タイトルから「はじめから」でステージ選択画面へ
 	protected void ToStageSelect()
 	{

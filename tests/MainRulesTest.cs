@@ -154,15 +154,6 @@ public class MainRulesTest : GameTest
 		Assert.True(Main.GetTimerValue() > paused);
 	}
 
-	private void RunFrames(int frames, Action each)
-	{
-		for (int i = 0; i < frames; i++)
-		{
-			Run("wait 1");
-			each();
-		}
-	}
-
 	[Fact]
 	public void CeilingsAndWallsStopThePlayer()
 	{
@@ -170,7 +161,7 @@ public class MainRulesTest : GameTest
 		Play(Stage("衝突", Field("壁", 20, ceiling, ceiling, wall, wall, wall, Ground(40), Ground(40))));
 		float top = 0;
 		Run("hold Space");
-		RunFrames(30, () => top = Math.Max(top, Player.transform.position.y));
+		WaitFrames(30, () => top = Math.Max(top, Player.transform.position.y));
 		Run("release Space");
 		Assert.InRange(top, 4.5f, 5.5f);
 

@@ -44,15 +44,6 @@ public class MainTest : GameTest
 		return Find<Text>(path);
 	}
 
-	private void WaitFrames(int frames, Action each)
-	{
-		for (int i = 0; i < frames; i++)
-		{
-			Run("wait 1");
-			each();
-		}
-	}
-
 	[Fact]
 	public void T5_StartFadesOutThenPlaysTheChosenStage()
 	{

@@ -40,7 +40,7 @@ public class TitleTest : GameTest
 		string shown = Run("press Return", "wait 2", "show");
 
 		Assert.Contains("CanvasClosed/PanelClosed/TextClosedMsg: ネットワーク認証に失敗しました", shown);
-		Assert.Contains("played: BGM/closed.wav", shown);
+		Assert.Contains("playing: BGM/closed.wav\n", shown);
 		Assert.Null(GameObject.Find("CanvasMain"));
 	}
 
@@ -191,7 +191,7 @@ public class TitleTest : GameTest
 		AudioSource music = Find<TitleScript>("TitleGameObject").GetComponents<AudioSource>()[1];
 		WaitFor(() => music.isPlaying);
 
-		Assert.Contains("played: PersistentData/BGM/title.ogg", Run("show"));
+		Assert.Contains("playing: PersistentData/BGM/title.ogg\n", Run("show"));
 	}
 
 	[Fact]
@@ -252,6 +252,8 @@ public class TitleTest : GameTest
 		Task.Run(async () =>
 		{
 			HttpListenerContext context = await server.GetContextAsync();
+			// HTTP のエラー応答は通信エラーではない
+			context.Response.StatusCode = 404;
 			byte[] body = Encoding.UTF8.GetBytes(" \r\n served text \n");
 			context.Response.OutputStream.Write(body, 0, body.Length);
 			context.Response.Close();

@@ -28,7 +28,7 @@ namespace UnityEngine
 		internal static bool s_mouseDown;
 		internal static readonly List<string> s_playedClips = new List<string>();
 
-		public static int FrameCount { get; private set; }
+		internal static int FrameCount { get; private set; }
 		public static string SceneName { get; private set; }
 		public static bool QuitRequested { get; internal set; }
 

@@ -24,11 +24,6 @@ namespace UnityEngine
 		{
 			return new Vector3(v.x, v.y, 0);
 		}
-
-		public override string ToString()
-		{
-			return string.Format("({0:0.00}, {1:0.00})", x, y);
-		}
 	}
 
 	public struct Vector3
@@ -214,11 +209,6 @@ namespace UnityEngine
 		public static Color blue
 		{
 			get { return new Color(0, 0, 1); }
-		}
-
-		public override string ToString()
-		{
-			return string.Format("RGBA({0:0.00}, {1:0.00}, {2:0.00}, {3:0.00})", r, g, b, a);
 		}
 	}
 

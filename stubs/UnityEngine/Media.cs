@@ -31,11 +31,7 @@ namespace UnityEngine
 
 		public void Play()
 		{
-			if (clip != null)
-			{
-				isPlaying = true;
-				Engine.s_playedClips.Add(clip.name);
-			}
+			isPlaying = clip != null;
 		}
 
 		public void PlayOneShot(AudioClip oneShot)
@@ -109,7 +105,8 @@ namespace UnityEngine.Networking
 				{
 					bool web = m_url.StartsWith("http://") || m_url.StartsWith("https://");
 					string path = m_url.StartsWith("file://") ? m_url.Substring(7) : m_url;
-					downloadHandler.text = web ? await s_client.GetStringAsync(m_url) : File.ReadAllText(path);
+					// HTTP のエラー応答は通信エラーではなく、本文がそのまま結果になる
+					downloadHandler.text = web ? await (await s_client.GetAsync(m_url)).Content.ReadAsStringAsync() : File.ReadAllText(path);
 					if (downloadHandler is DownloadHandlerAudioClip audio)
 					{
 						// 名前はファイルのパス（作業フォルダからの相対）
