@@ -33,6 +33,7 @@ public class FadeManager : MonoBehaviour
 		FadeManager fadeManager = fadeObject.AddComponent<FadeManager>();
 		fadeManager.m_sceneName = sceneName;
 		// 画面全体を覆う黒いイメージ
+		fadeObject.transform.sizeDelta = new Vector2(Screen.width, Screen.height);
 		fadeManager.m_image = fadeObject.AddComponent<Image>();
 		fadeManager.m_image.color = new Color(0.0f, 0.0f, 0.0f, 0.0f);
 	}

@@ -80,7 +80,7 @@ namespace UnityEngine
 
 		private static GameObject CloneTree(GameObject source, Dictionary<Object, Object> map)
 		{
-			GameObject copy = new GameObject(source == null ? null : source.name + (map.Count == 0 ? "(Clone)" : ""), false);
+			GameObject copy = new GameObject(source.name + (map.Count == 0 ? "(Clone)" : ""), false);
 			copy.m_activeSelf = source.m_activeSelf;
 			map[source] = copy;
 			RectTransform from = source.transform, to = copy.transform;
