@@ -2,7 +2,6 @@
 // SceneManager, PlayerPrefs, Resources): the start program registers scene builders, sets keys
 // and steps frames.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -10,7 +9,6 @@ using System.Reflection;
 using System.Text.Json;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 
 namespace UnityEngine
 {
