@@ -1,6 +1,6 @@
 // Stand-in for Unity's audio (AudioSource, AudioClip) and web requests (UnityEngine.Networking):
 // requests read local files or go over System.Net.Http; sound output is a device, so clips are
-// only named after their file and their plays recorded.
+// only named after their file; music keeps isPlaying and one-shot plays are recorded.
 using System;
 using System.IO;
 using System.Net.Http;
