@@ -57,11 +57,14 @@ public class AudioFileLoader {
 		if (!File.Exists(path)) {
 			// Kept as the root when the external storage query gives null.
 			string externalpath = "/storage/emulated/0";
-			using (AndroidJavaClass envClass = new AndroidJavaClass("android.os.Environment")) {
-				if (envClass != null) {
-					using (AndroidJavaObject extStorage = envClass.CallStatic<AndroidJavaObject>("getExternalStorageDirectory")) {
-						if (extStorage != null) {
-							externalpath = extStorage.Call<string>("toString");
+			// The Java classes exist only on Android; elsewhere creating one throws.
+			if (Application.platform == RuntimePlatform.Android) {
+				using (AndroidJavaClass envClass = new AndroidJavaClass("android.os.Environment")) {
+					if (envClass != null) {
+						using (AndroidJavaObject extStorage = envClass.CallStatic<AndroidJavaObject>("getExternalStorageDirectory")) {
+							if (extStorage != null) {
+								externalpath = extStorage.Call<string>("toString");
+							}
 						}
 					}
 				}
@@ -94,11 +97,14 @@ public class AudioFileLoader {
 
 		if (File.Exists(path)) {
 			LoadAndPlayAudioClip(audioSource, path, audioType);
-		} else if (audioSource.clip != null) {
-			// IsDone also stays false on this path even though the event fires.
-			if (m_autoPlay) {
+		} else {
+			// No file found: a clip already set is played, and with none the load has failed.
+			if (audioSource.clip == null) {
+				m_hasError = true;
+			} else if (m_autoPlay) {
 				audioSource.Play();
 			}
+			m_isDone = true;
 
 			// 読み込み終了では無いが、とりあえず終了した事にして処理を進める
 			if (OperationComplete != null) {
@@ -129,8 +135,8 @@ public class AudioFileLoader {
 		// ダウンロードが終了するまで待機する
 		yield return www.SendWebRequest();
 
-		// Only network failures set HasError. The event fires either way, so listeners must check
-		// HasError.
+		// Here only network failures set HasError. The event fires either way, so listeners must
+		// check HasError.
 		if (www.isNetworkError) {
 			m_hasError = true;
 			Debug.Log(www.error);
@@ -141,6 +147,7 @@ public class AudioFileLoader {
 			if (m_autoPlay)
 				audioSource.Play();
 		}
+		www.Dispose();
 
 		// 読み込み終了
 		m_isDone = true;

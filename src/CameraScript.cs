@@ -72,8 +72,6 @@ public class CameraScript : MonoBehaviour {
 	void Update () {
 		if (cam == null) return;
 
-		oldScreenWidth = Screen.width;
-		oldScreenHeight = Screen.height;
 		// Set every frame, so the sizing block below runs each frame.
 		forceUpdateFlag = true;
 
@@ -85,7 +83,7 @@ public class CameraScript : MonoBehaviour {
 		float screenAspectRatio = (float)Screen.width / (float)Screen.height;
 
 		campos = transform.position;
-		if (oldScreenWidth != Screen.width || oldScreenWidth != Screen.width || forceUpdateFlag) {
+		if (oldScreenWidth != Screen.width || oldScreenHeight != Screen.height || forceUpdateFlag) {
 			// The screen is narrower than the area, so the width is fitted and the extra space is
 			// top and bottom. E.g. 640×480 on a 0.8 aspect screen gives orthographicSize
 			// 640/32/0.8/2 = 12.5.
@@ -108,7 +106,7 @@ public class CameraScript : MonoBehaviour {
 			// Zero for 640×480; a larger area shifts the camera by half the excess.
 			campos.y = ((scrHeight - 480f) / 2f) / 32f;
 			campos_base = campos;
-			if (oldScreenWidth != Screen.width || oldScreenWidth != Screen.width) {
+			if (oldScreenWidth != Screen.width || oldScreenHeight != Screen.height) {
 				try {
 					Joystick joystick = ctlMobileJoystick.GetComponentInChildren<Joystick>();
 					joystick.UpdateOigin();
@@ -116,6 +114,8 @@ public class CameraScript : MonoBehaviour {
 				} catch (System.Exception) {}
 			}
 		}
+		oldScreenWidth = Screen.width;
+		oldScreenHeight = Screen.height;
 
 		Vector2 charpos;
 
@@ -178,13 +178,13 @@ public class CameraScript : MonoBehaviour {
 		if (pnlRight != null) {
 			rect = pnlRight.GetComponent<RectTransform>();
 			size = rect.sizeDelta;
-			// Side panels are as wide as the whole excess but start at the edge of the 640-wide
+			// Side panels are as wide as the whole excess but start at the edge of the scrWidth-wide
 			// area, so they reach past the screen edge. Sizes are in screen pixels.
 			size.x = ((fullScreenWidth - scrWidth) / screenscale);
 			size.y = scrHeight / screenscale;
 			rect.sizeDelta = size;
 			pos = rect.position;
-			pos.x = size.x / 2 + (640f + ((fullScreenWidth - scrWidth) / 2f)) / screenscale;
+			pos.x = size.x / 2 + (scrWidth + ((fullScreenWidth - scrWidth) / 2f)) / screenscale;
 			pos.y = size.y / 2 + ((fullScreenHeight - scrHeight) / 2f) / screenscale;
 			rect.position = pos;
 		}
@@ -209,7 +209,7 @@ public class CameraScript : MonoBehaviour {
 			rect.sizeDelta = size;
 			pos = rect.position;
 			pos.x = size.x / 2 + ((fullScreenWidth - scrWidth) / 2f) / screenscale;
-			pos.y = size.y / 2 + (480f + ((fullScreenHeight - scrHeight) / 2f)) / screenscale;
+			pos.y = size.y / 2 + (scrHeight + ((fullScreenHeight - scrHeight) / 2f)) / screenscale;
 			rect.position = pos;
 		}
 

@@ -376,7 +376,11 @@ public class Main : MonoBehaviour
         // Zeroing the throttle state makes the next UpdateTimeUI redraw immediately.
         s_tssum = new TimeSpan();
         s_lastTimeSpan = new TimeSpan();
-        s_pauseTime = DateTime.Now;
+        // Already stopped: the pause time stays, so the stopped interval is never counted.
+        if (!s_timerPaused)
+        {
+            s_pauseTime = DateTime.Now;
+        }
         s_timerPaused = true;
     }
 
@@ -788,7 +792,7 @@ public class Main : MonoBehaviour
             line = new string(left, 5) + line + new string(right, 5);
             for (int j = 0; j < line.Length; j++)
             {
-                if (tileIndexTable[tileSetID, (int)line[j]] != 0)
+                if (line[j] < 256 && tileIndexTable[tileSetID, (int)line[j]] != 0)
                 {
                     list.Add(dummyTilemap.GetTile(new Vector3Int(tileIndexTable[tileSetID, (int)line[j]], tileSetID, 0)));
                 }
@@ -827,7 +831,7 @@ public class Main : MonoBehaviour
 
             for (int j = 0; j < line.Length; j++)  // 文字位置
             {
-                var ei = enemyIndexTable[(int)line[j]];
+                var ei = line[j] < 256 ? enemyIndexTable[(int)line[j]] : eEnemyIndex.None;
                 GameObject obj = null;
                 Vector3 pos;
                 if ((ei == eEnemyIndex.Slime) || (ei == eEnemyIndex.MovingSlime))
@@ -1060,7 +1064,7 @@ public class Main : MonoBehaviour
                         {
                             if (fieldDataBuffer.Count > 0)
                             {
-                                fieldWidth = 0;
+                                fieldWidth = fieldInfo.fieldWidth;
 
                                 for (int i = 0; i < fieldDataBuffer.Count; i++)
                                 {
@@ -1088,7 +1092,7 @@ public class Main : MonoBehaviour
                             else
                             {
                                 var tiles = CreateTileBaseArrayFromData(fieldInfo, fieldDataBuffer);
-                                if (tiles != null)
+                                if (tiles == null)
                                 {
                                     Tilemap targetTilemap =
                                         fieldInfo.tilemapBGND.GetComponent<Tilemap>();
@@ -1108,13 +1112,13 @@ public class Main : MonoBehaviour
                             phase = eReadFieldPhase.FindBegin;
                             continue;
                         }
-                        // An empty foreground section clears the background tilemap, not the
-                        // foreground one.
+                        // An empty foreground section clears the foreground tilemap instead of
+                        // leaving the template's tiles.
                         if (currLine.Length == 0)
                         {
                             if (fieldDataBuffer.Count > 0)
                             {
-                                fieldWidth = 0;
+                                fieldWidth = fieldInfo.fieldWidth;
 
                                 for (int i = 0; i < fieldDataBuffer.Count; i++)
                                 {
@@ -1142,10 +1146,10 @@ public class Main : MonoBehaviour
                             else
                             {
                                 var tiles = CreateTileBaseArrayFromData(fieldInfo, fieldDataBuffer);
-                                if (tiles != null)
+                                if (tiles == null)
                                 {
                                     Tilemap targetTilemap =
-                                        fieldInfo.tilemapBGND.GetComponent<Tilemap>();
+                                        fieldInfo.tilemapFGND.GetComponent<Tilemap>();
                                     if (targetTilemap != null) targetTilemap.ClearAllTiles();
                                 }
                             }
@@ -1249,7 +1253,7 @@ public class Main : MonoBehaviour
         SetTimeScale();
 
         InitializeMainCharacters();
-        // Stopping before ResetGame sets the pause time first. ResetTimer then aligns begin and
+        // Stopping before ResetGame leaves the timer paused. ResetTimer then aligns begin and
         // pause, so elapsed time reads zero.
         StopTimer();
         ResetGame();
@@ -1422,6 +1426,7 @@ public class Main : MonoBehaviour
             audioSource.clip = clip;
             audioSource.Play();
         }
+        www.Dispose();
     }
 
     // メッセージウィンドウが一つのオブジェクト分のメッセージを表示終了し閉じたときに通知される
@@ -1783,7 +1788,7 @@ public class Main : MonoBehaviour
     // バックグラウンドへ移動したときの処理を行う
     void OnApplicationPause(bool pauseStatus)
     {
-        if(!GameMenuVisible)
+        if(pauseStatus && !GameMenuVisible && !GameResultVisible)
         {
             PauseGame = true;
             ShowGameMenu();

@@ -300,7 +300,7 @@ public class MainCharacterScript : MonoBehaviour {
 			}
 			if( CrossPlatformInputManager.ButtonExists( "Fire1" ) )
 			{
-				checkCmdJump = CrossPlatformInputManager.GetButton( "Fire1" );
+				checkCmdJump |= CrossPlatformInputManager.GetButton( "Fire1" );
 			}
 			if( CrossPlatformInputManager.ButtonExists( "Attack" ) )
 			{

@@ -92,12 +92,14 @@ public static class PlayerPrefsKey {
                         return;
                     }
                 }
-                string[] scorefieldname = dataarray[1].Split('\t');
+                // An empty third line means no fields: bests are numbers, never empty, while a
+                // lone empty name would look the same on the second line.
+                string[] scorefieldname = dataarray[2].Length == 0 ? new string[0] : dataarray[1].Split('\t');
                 fieldname = new string[scorefieldname.Length];
                 for (int i = 0; i < scorefieldname.Length; i++) {
                     fieldname[i] = scorefieldname[i];
                 }
-                string[] scorefieldbest = dataarray[2].Split('\t');
+                string[] scorefieldbest = dataarray[2].Length == 0 ? new string[0] : dataarray[2].Split('\t');
                 fieldbest = new long[scorefieldbest.Length];
                 for (int i = 0; i < scorefieldbest.Length; i++) {
                     if (!long.TryParse(scorefieldbest[i], out fieldbest[i])) {

@@ -101,8 +101,15 @@ public class TitleScript : MonoBehaviour
 			FileInfo[] info = dir.GetFiles("*.txt");
 			for (int count = 0; count < info.Length; count++)
 			{
-				string[] strData = File.ReadAllLines(info[count].FullName);
-				AddStageData(strData);
+				// 読めないファイルは飛ばして次へ
+				try
+				{
+					string[] strData = File.ReadAllLines(info[count].FullName);
+					AddStageData(strData);
+				}
+				catch (System.Exception)
+				{
+				}
 			}
 		}
 		catch (System.Exception)
@@ -136,15 +143,19 @@ public class TitleScript : MonoBehaviour
 			// Android用のストレージのパス
 			string externalpath = "/storage/emulated/0";
 
-			using (AndroidJavaClass os = new AndroidJavaClass("android.os.Environment"))
+			// Java のクラスは Android にしか無い（ほかで作ると例外になる）
+			if (Application.platform == RuntimePlatform.Android)
 			{
-				if (os != null)
+				using (AndroidJavaClass os = new AndroidJavaClass("android.os.Environment"))
 				{
-					using (var file = os.CallStatic<AndroidJavaObject>("getExternalStorageDirectory"))
+					if (os != null)
 					{
-						if (file != null)
+						using (var file = os.CallStatic<AndroidJavaObject>("getExternalStorageDirectory"))
 						{
-							externalpath = file.Call<string>("toString");
+							if (file != null)
+							{
+								externalpath = file.Call<string>("toString");
+							}
 						}
 					}
 				}

@@ -5,6 +5,7 @@ using System.Threading;
 using UnityEngine;
 using UnityEngine.Tilemaps;
 using UnityEngine.UI;
+using UnityStandardAssets.CrossPlatformInput;
 using Xunit;
 
 // プレイ画面の仕事（T5、M1-M13）
@@ -64,7 +65,7 @@ public class MainTest : GameTest
 		Assert.Equal("スタート", Main.CurrentFieldInfo.fieldName);
 	}
 
-	private const string LoadedStage = Header + "\n読み込み\n*FIELD\n一\n12\n----------\n-------S--\nAAAAAAAAAAAA\nAAAAAAAA\n\n-W----------\nA#----------\n\n--+---------\n\n*FIELD\n二\nx\n----M-----\nAAAAAAAAAA\n";
+	private const string LoadedStage = Header + "\n読み込み\n*FIELD\n一\n12\n----------\n-------S--\nAAAAAAAAAAAA\nAAAAAAAA\n\n-W----------\nA#----------\n\n--+---------\n\n*FIELD\n二\nx\n----M-----\nAAAAAAAAAA\n\nWW\nAB\n";
 
 	[Fact]
 	public void M1_AStageIsLoadedIntoChainedFieldsFromTextAndFromAFile()
@@ -93,6 +94,11 @@ public class MainTest : GameTest
 		Assert.Same(palette.GetTile(new Vector3Int(1, 1, 0)), background.GetTile(new Vector3Int(1, 0, 0)));
 		Assert.Same(palette.GetTile(new Vector3Int(3, 1, 0)), background.GetTile(new Vector3Int(1, 1, 0)));
 		Assert.Same(palette.GetTile(new Vector3Int(2, 1, 0)), TilemapOf("GridFieldDyn0", "TilemapFGND").GetTile(new Vector3Int(2, 0, 0)));
+		// 面より狭い背景も行ごとに同じ位置から並ぶ
+		Tilemap narrow = TilemapOf("GridFieldDyn1", "TilemapBGND");
+		Assert.Same(palette.GetTile(new Vector3Int(5, 1, 0)), narrow.GetTile(new Vector3Int(1, 0, 0)));
+		Assert.Same(palette.GetTile(new Vector3Int(3, 1, 0)), narrow.GetTile(new Vector3Int(1, 1, 0)));
+		Assert.Null(narrow.GetTile(new Vector3Int(2, 1, 0)));
 
 		MainCharacterScript slime = Any("GridFieldDyn0").transform.Find("Enemies/EnemyPreload(Clone)").GetComponent<MainCharacterScript>();
 		Assert.Equal(new Vector2(7 * 32, 4 * 32), slime.m_pos_float);
@@ -354,6 +360,21 @@ public class MainTest : GameTest
 			lastOffset = offset;
 		}
 		Assert.True(scrolled);
+
+		// 画面の大きさが変わると操作スティックを合わせ直し、余白の板は描く範囲の端に付く
+		CameraScript cameraScript = cameraTransform.GetComponent<CameraScript>();
+		Joystick joystick = new GameObject("MobileJoystick").AddComponent<Joystick>();
+		cameraScript.ctlMobileJoystick = joystick.gameObject;
+		cameraScript.scrWidth = 480;
+		cameraScript.scrHeight = 360;
+		cameraScript.pnlRight = new GameObject("PanelRight");
+		cameraScript.pnlTop = new GameObject("PanelTop");
+		SetStatic(typeof(Screen), "s_width", 320);
+		SetStatic(typeof(Screen), "s_height", 240);
+		Run("wait 1");
+		Assert.Equal(1 / 1.5f, joystick.MovementScale, 4);
+		Assert.Equal(320f, cameraScript.pnlRight.transform.position.x, 2);
+		Assert.Equal(240f, cameraScript.pnlTop.transform.position.y, 2);
 	}
 
 	[Fact]

@@ -28,6 +28,15 @@ public class RulesTest : GameTest
 		Assert.Equal(new[] { "one field", "two" }, read.fieldname);
 		Assert.Equal(score.fieldbest, read.fieldbest);
 
+		// 面の無い記録も合計はそのまま読み戻す
+		score.fieldname = new string[0];
+		score.fieldbest = new long[0];
+		PlayerPrefsKey.SetScoreData("key", score);
+		read = PlayerPrefsKey.GetScoreData("key");
+		Assert.Equal(score.total, read.total);
+		Assert.Empty(read.fieldname);
+		Assert.Empty(read.fieldbest);
+
 		foreach (string bad in new[] { "12\tx\nA\n5", "12\nA\n5y" })
 		{
 			PlayerPrefs.SetString("key", bad);

@@ -192,6 +192,14 @@ public class TitleTest : GameTest
 		WaitFor(() => music.isPlaying);
 
 		Assert.Contains("playing: PersistentData/BGM/title.ogg\n", Run("show"));
+
+		// 見つからず、鳴らす曲も無いときは、失敗として読み込みを終える
+		AudioFileLoader missing = new AudioFileLoader(Find<TitleScript>("TitleGameObject"));
+		bool completed = false;
+		missing.OperationComplete += (sender, e) => completed = missing.IsDone;
+		missing.LoadFile(new GameObject("Silent").AddComponent<AudioSource>(), "none", true);
+		Assert.True(completed);
+		Assert.True(missing.HasError);
 	}
 
 	[Fact]

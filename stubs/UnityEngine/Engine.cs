@@ -48,6 +48,8 @@ namespace UnityEngine
 			s_mouseButton = s_mouseDown = false;
 			s_fixedTime = 0;
 			Time.timeScale = 1;
+			Screen.s_width = 640;
+			Screen.s_height = 480;
 			QuitRequested = false;
 			EventSystem.current.m_selected = null;
 			EventSystem.current.m_pointer = null;
@@ -303,9 +305,20 @@ namespace UnityEngine
 		}
 	}
 
+	public enum RuntimePlatform
+	{
+		LinuxPlayer,
+		Android,
+	}
+
 	public static class Application
 	{
 		public static bool runInBackground = true;
+
+		public static RuntimePlatform platform
+		{
+			get { return RuntimePlatform.LinuxPlayer; }
+		}
 
 		public static string dataPath
 		{
@@ -325,14 +338,18 @@ namespace UnityEngine
 
 	public static class Screen
 	{
+		// ウィンドウの大きさ（テストでは変えられる）
+		internal static int s_width = 640;
+		internal static int s_height = 480;
+
 		public static int width
 		{
-			get { return 640; }
+			get { return s_width; }
 		}
 
 		public static int height
 		{
-			get { return 480; }
+			get { return s_height; }
 		}
 	}
 

@@ -71,7 +71,7 @@ namespace UnityEngine.Networking
 		}
 	}
 
-	public class UnityWebRequest
+	public class UnityWebRequest : IDisposable
 	{
 		private static readonly HttpClient s_client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
 		private readonly string m_url;
@@ -125,6 +125,11 @@ namespace UnityEngine.Networking
 		public UnityWebRequestAsyncOperation Send()
 		{
 			return SendWebRequest();
+		}
+
+		// 読んだ文字列しか持たないので、放すものは無い
+		public void Dispose()
+		{
 		}
 	}
 
