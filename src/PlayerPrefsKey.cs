@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Security.Cryptography;
 using UnityEngine;
-using DayTimeSpan = System.TimeSpan;
 
 public static class PlayerPrefsKey {
     // スコアを保存するデータの初期化時の長さ
@@ -141,7 +140,7 @@ public static class PlayerPrefsKey {
             if (fieldname.Length != 0) {
                 for (int i = 0; i < total.Length; i++) {
                     if (total[i] > 0) {
-                        result += string.Format("{0,2}位　{1:mm\\:ss\\.ff}\n", i + 1, new DayTimeSpan(total[i]));
+                        result += string.Format("{0,2}位　{1:mm\\:ss\\.ff}\n", i + 1, new TimeSpan(total[i]));
                     } else {
                         // A total of zero or less marks an empty slot.
                         result += string.Format("{0,2}位　--------\n", i + 1);
