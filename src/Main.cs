@@ -149,7 +149,7 @@ public class Main : MonoBehaviour
     /// start as well.
     /// </summary>
     static bool s_timerPaused = true;
-    static List<CheckpountTime> s_checkpointTimeSpan = new List<CheckpountTime>();
+    static List<CheckpointTime> s_checkpointTimeSpan = new List<CheckpointTime>();
 
     /// <summary>
     /// s_lastTimeSpan and s_tssum throttle text updates in UpdateTimeUI. StopTimer and ResetTimer
@@ -434,10 +434,10 @@ public class Main : MonoBehaviour
         {
             timespan = DateTime.Now - s_beginTime;
         }
-        s_checkpointTimeSpan.Add(new CheckpountTime(CurrentFieldInfo.fieldName, timespan));
+        s_checkpointTimeSpan.Add(new CheckpointTime(CurrentFieldInfo.fieldName, timespan));
     }
 
-    public static void PushCheckpointTime(string chekpointName)
+    public static void PushCheckpointTime(string checkpointName)
     {
         TimeSpan timespan;
         if (s_timerPaused)
@@ -448,13 +448,13 @@ public class Main : MonoBehaviour
         {
             timespan = DateTime.Now - s_beginTime;
         }
-        s_checkpointTimeSpan.Add(new CheckpountTime(chekpointName, timespan));
+        s_checkpointTimeSpan.Add(new CheckpointTime(checkpointName, timespan));
     }
 
     /// <summary>
     /// One cumulative checkpoint. ToString applies the same one-hour rule as the status text.
     /// </summary>
-    public struct CheckpountTime
+    public struct CheckpointTime
     {
         public string name;
         public TimeSpan time;
@@ -467,7 +467,7 @@ public class Main : MonoBehaviour
             return string.Format("{0}: {1:mm\\:ss\\.ff}", name, time);
             
         }
-        public CheckpountTime(string name,TimeSpan time)
+        public CheckpointTime(string name,TimeSpan time)
         {
             this.name = name;
             this.time = time;
@@ -478,7 +478,7 @@ public class Main : MonoBehaviour
     /// Returns the live list, not a copy. Callers that insert into it change the stored
     /// checkpoints.
     /// </summary>
-    public static List<CheckpountTime> GetCheckpointTimeList()
+    public static List<CheckpointTime> GetCheckpointTimeList()
     {
         return s_checkpointTimeSpan;
     }
@@ -1506,11 +1506,11 @@ public class Main : MonoBehaviour
                         s_objGameResultUIMoroha.SetActive(false);
                         StopTimer();
                         ShowGameResult();
-                        List<Main.CheckpountTime> times = GetCheckpointTimeList();
+                        List<Main.CheckpointTime> times = GetCheckpointTimeList();
                         string text = "";
                         // A zero entry is put in front so each split is its checkpoint minus the
                         // one before. This adds the entry to the stored list.
-                        times.Insert(0, new CheckpountTime("", new TimeSpan(0)));
+                        times.Insert(0, new CheckpointTime("", new TimeSpan(0)));
                         for (int i = 1; i < times.Count; i++)
                         {
                             text += string.Format("{0}: {1:mm\\:ss\\.ff}", times[i].name, times[i].time - times[i - 1].time) + "\n";
@@ -1536,14 +1536,14 @@ public class Main : MonoBehaviour
         // A field change is seen as currentField differing from last frame's. The field that was
         // left gets its checkpoint and the new field's extension, but only on its first exit,
         // tracked by m_visitedField.
-        if (currentField != s_oldCurrentField_event)
+        if (currentField != m_oldCurrentField_event)
         {
-            if(s_oldCurrentFieldInfo_event != null)
+            if(m_oldCurrentFieldInfo_event != null)
             {
-                if (!m_visitedField.Contains(s_oldCurrentFieldInfo_event))
+                if (!m_visitedField.Contains(m_oldCurrentFieldInfo_event))
                 {
-                    m_visitedField.Add(s_oldCurrentFieldInfo_event);
-                    PushCheckpointTime(s_oldCurrentFieldInfo_event.fieldName);
+                    m_visitedField.Add(m_oldCurrentFieldInfo_event);
+                    PushCheckpointTime(m_oldCurrentFieldInfo_event.fieldName);
                     // The extension is divided by the time scale, because time left is measured in
                     // real time. Example: 10 seconds at speed 2 adds 5 real seconds.
                     TimeExtension((int)(CurrentFieldInfo.fieldTimeExtension / Time.timeScale)); 
@@ -1616,13 +1616,13 @@ public class Main : MonoBehaviour
                             s_eventMode = true;
                             // The goal field's own split is pushed here, because leaving it never
                             // triggers a field change.
-                            PushCheckpointTime(s_oldCurrentFieldInfo_event.fieldName);
+                            PushCheckpointTime(m_oldCurrentFieldInfo_event.fieldName);
 
                             s_objGameResultUIMoroha.SetActive(true);
                             ShowGameResult();
-                            List<Main.CheckpountTime> times = GetCheckpointTimeList();
+                            List<Main.CheckpointTime> times = GetCheckpointTimeList();
                             string text = "";
-                            times.Insert(0, new CheckpountTime("", new TimeSpan(0)));
+                            times.Insert(0, new CheckpointTime("", new TimeSpan(0)));
                             for (int i = 1; i < times.Count; i++)
                             {
                                 text += string.Format("{0}: {1:mm\\:ss\\.ff}", times[i].name, times[i].time - times[i - 1].time) + "\n";
@@ -1745,16 +1745,16 @@ public class Main : MonoBehaviour
             }
         }
 
-        s_oldCurrentField_event = currentField;
-        s_oldCurrentFieldInfo_event = CurrentFieldInfo;
+        m_oldCurrentField_event = currentField;
+        m_oldCurrentFieldInfo_event = CurrentFieldInfo;
     }
 
     /// <summary>
     /// Last frame's field. It starts null, so the first frame counts as a change without a
     /// checkpoint.
     /// </summary>
-    FieldInfo s_oldCurrentFieldInfo_event = null;
-    GameObject s_oldCurrentField_event = null;
+    FieldInfo m_oldCurrentFieldInfo_event = null;
+    GameObject m_oldCurrentField_event = null;
 
     // Update internal physics clock (use this for stepped physics)
     void FixedUpdate()

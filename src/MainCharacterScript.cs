@@ -571,7 +571,7 @@ public class MainCharacterScript : MonoBehaviour {
 			{
 				// 画面切り替え処理を行った場合は
 				// 描画処理などは次のタイミングからはじめる
-				if( !precessSwitchToField )
+				if( !processSwitchToField )
 				{
 					int aniFrame = 0;
 					bool checkRunMode = (Mathf.Abs( m_v_float.x ) > RUN_SPEED_THRESHOLD ) || m_runDirChange;
@@ -1019,9 +1019,9 @@ public class MainCharacterScript : MonoBehaviour {
 								requestSwitchToNextField = true;
 							}
 
-							if( ( precessSwitchToField ) && ( Main.FadeCompleted ) )
+							if( ( processSwitchToField ) && ( Main.FadeCompleted ) )
 							{
-								precessSwitchToField = false;
+								processSwitchToField = false;
 							}
 						}
 					}
@@ -1147,7 +1147,7 @@ public class MainCharacterScript : MonoBehaviour {
 							requestResetCurrentField = false;
 
 							// 画面切替完了：描画可能
-							precessSwitchToField = true;
+							processSwitchToField = true;
 
 							// フェードイン開始
 							Main.TargetFadeLevel = 0.0f;
@@ -1829,7 +1829,7 @@ public class MainCharacterScript : MonoBehaviour {
 	/// Set after a switch completes. While set, movement is skipped until Main.FadeCompleted clears
 	/// it.
 	/// </summary>
-	private bool precessSwitchToField;		// 画面切り替え中
+	private bool processSwitchToField;		// 画面切り替え中
 
 	public GameObject objCanvasMenu;		// メニュー画面
 	public GameObject objMenuButton;		// メニューボタン
