@@ -10,8 +10,8 @@ public class CameraScript : MonoBehaviour {
 	public Camera cam;
 	public GameObject sprMainCharacter;
 	public GameObject btnJump;
-	public float scrWidth = 640f;
-	public float scrHeight = 480f;
+	public float scrWidth = Main.STD_SCREEN_WIDTH;
+	public float scrHeight = Main.STD_SCREEN_HEIGHT;
 	public GameObject ctlMobileJoystick;
 	public GameObject sprBackground;
 	public Vector2 BGND_scrollSpeed = new Vector2(0f,0f);
@@ -26,7 +26,7 @@ public class CameraScript : MonoBehaviour {
 	/// Static so other classes can read the last frame's values through the properties below.
 	/// </summary>
 	private static Vector3 lastCameraPosition = new Vector3();
-	private static Vector2 lastScreenSize = new Vector2(640f, 480f);
+	private static Vector2 lastScreenSize = new Vector2(Main.STD_SCREEN_WIDTH, Main.STD_SCREEN_HEIGHT);
 	private static float fullScreenWidth = 0f;
 	private static float fullScreenHeight = 0f;
 	private static float screenscale = 1f;
@@ -88,8 +88,8 @@ public class CameraScript : MonoBehaviour {
 			// top and bottom. E.g. 640×480 on a 0.8 aspect screen gives orthographicSize
 			// 640/32/0.8/2 = 12.5.
 			if (scrWidth / scrHeight > screenAspectRatio) {
-				cam.orthographicSize = scrWidth / 32f / screenAspectRatio / 2f;
-				campos.x = ((scrWidth - 640f) / 2f) / 32f;
+				cam.orthographicSize = scrWidth / Main.PPU / screenAspectRatio / 2f;
+				campos.x = ((scrWidth - Main.STD_SCREEN_WIDTH) / 2f) / Main.PPU;
 				fullScreenWidth = scrWidth;
 				fullScreenHeight = scrWidth / screenAspectRatio;
 				// Converts screen pixels to game pixels; panel sizes below divide by it.
@@ -97,14 +97,14 @@ public class CameraScript : MonoBehaviour {
 			} else {
 				// Height is fitted, e.g. 480/32/2 = 7.5 units; on a 16:9 screen fullScreenWidth is
 				// 480×1.778 ≈ 853.
-				cam.orthographicSize = scrHeight / 32f / 2f;
-				campos.x = ((scrWidth - 640f) / 2f) / 32f;
+				cam.orthographicSize = scrHeight / Main.PPU / 2f;
+				campos.x = ((scrWidth - Main.STD_SCREEN_WIDTH) / 2f) / Main.PPU;
 				fullScreenHeight = scrHeight;
 				fullScreenWidth = scrHeight * screenAspectRatio;
 				screenscale = (scrHeight / (float)Screen.height);
 			}
 			// Zero for 640×480; a larger area shifts the camera by half the excess.
-			campos.y = ((scrHeight - 480f) / 2f) / 32f;
+			campos.y = ((scrHeight - Main.STD_SCREEN_HEIGHT) / 2f) / Main.PPU;
 			campos_base = campos;
 			if (oldScreenWidth != Screen.width || oldScreenHeight != Screen.height) {
 				try {
@@ -245,7 +245,7 @@ public class CameraScript : MonoBehaviour {
 
 		lastCameraPosition = campos;
 		// Stored in units at 32 pixels each.
-		lastScreenSize.x = scrWidth / 32;
-		lastScreenSize.y = scrHeight / 32;
+		lastScreenSize.x = scrWidth / Main.PPU;
+		lastScreenSize.y = scrHeight / Main.PPU;
 	}
 }

@@ -789,7 +789,7 @@ public class Main : MonoBehaviour
             char right = line[line.Length - 1];
             // Repeating the edge tiles lets the three-tile patterns continue past both ends of the
             // field.
-            line = new string(left, 5) + line + new string(right, 5);
+            line = new string(left, FIELD_MARGIN) + line + new string(right, FIELD_MARGIN);
             for (int j = 0; j < line.Length; j++)
             {
                 if (line[j] < 256 && tileIndexTable[tileSetID, (int)line[j]] != 0)
@@ -898,7 +898,7 @@ public class Main : MonoBehaviour
             int fieldTime = 20; // デフォルト20秒
             int fieldWidth;
             int fieldHeight;
-            int fieldOffsetX = 5;
+            int fieldOffsetX = FIELD_MARGIN;
 
             int startLine = int.MaxValue;
             bool startFlag = false;
@@ -1609,7 +1609,7 @@ public class Main : MonoBehaviour
                     {
                         // The goal is reached when the character's tile x passes fieldWidth +
                         // fieldOffsetX + 1.
-                        if (MainCharacter.m_pos_float.x / PPU > (CurrentFieldInfo.fieldWidth + CurrentFieldInfo.fieldOffsetX - -1))
+                        if (MainCharacter.m_pos_float.x / PPU > (CurrentFieldInfo.fieldWidth + CurrentFieldInfo.fieldOffsetX + 1))
                         {
                             // イベント開始
                             StopTimer();

@@ -193,7 +193,7 @@ public class MainCharacterScript : MonoBehaviour {
 	/// <summary>
 	/// y is the gravity applied every physics step, on top of jump impulses.
 	/// </summary>
-	public Vector2 m_a_float = new Vector2(0, -0.2f);           // キャラクタＯ加速度（ドット単位／小数で処理）
+	public Vector2 m_a_float = new Vector2(0, -GRAVITY_ACC_Y);  // キャラクタＯ加速度（ドット単位／小数で処理）
 
 	/// <summary>
 	/// Respawn point in dots, used when falling out of the field. It is updated on every field
@@ -253,8 +253,8 @@ public class MainCharacterScript : MonoBehaviour {
 			v = gameObject.transform.position;
 			// Converts world units to dots (32 per unit) so the dot position matches the placed
 			// transform.
-			m_pos_float.x = v.x * 32; 
-			m_pos_float.y = v.y * 32;
+			m_pos_float.x = v.x * Main.PPU; 
+			m_pos_float.y = v.y * Main.PPU;
 			gameObject.transform.position = v;
 		}
 
@@ -347,7 +347,7 @@ public class MainCharacterScript : MonoBehaviour {
 		{
 			m_pos_autotarget_enable = true;
 			// Target is one world unit (32 dots) behind the main character's facing direction.
-			m_pos_autotarget.x = Main.MainCharacter.m_pos_float.x - 32 * Main.MainCharacter.m_lastDirection;
+			m_pos_autotarget.x = Main.MainCharacter.m_pos_float.x - Main.PPU * Main.MainCharacter.m_lastDirection;
 
 			if( ( int )m_pos_float.x != ( int )m_pos_autotarget.x )
 			{
@@ -628,11 +628,11 @@ public class MainCharacterScript : MonoBehaviour {
 						if( m_hitGround )
 						{
 							m_speed = 0.0f;
-							SPEED_DEC_MUL = GRAVITY_ACC_Y;
+							SPEED_DEC_MUL = 0.2f;
 						}
 						else
 						{
-							SPEED_DEC_MUL = GRAVITY_ACC_Y / 0.4f;
+							SPEED_DEC_MUL = 0.5f;
 						}
 
 
@@ -992,8 +992,8 @@ public class MainCharacterScript : MonoBehaviour {
 
 				// Truncation to whole dots keeps the sprite on the pixel grid. The sub-dot
 				// remainder stays in m_pos_float.
-				v.x = (int)( m_pos_float.x ) / 32f;
-				v.y = (int)( m_pos_float.y ) / 32f;
+				v.x = (int)( m_pos_float.x ) / Main.PPU;
+				v.y = (int)( m_pos_float.y ) / Main.PPU;
 	
 				gameObject.transform.position = v;
 
@@ -1067,8 +1067,8 @@ public class MainCharacterScript : MonoBehaviour {
 								Vector2 v;
 		
 								v = gameObject.transform.position;
-								v.x = (int)( m_pos_float.x ) / 32f;
-								v.y = (int)( m_pos_float.y ) / 32f;
+								v.x = (int)( m_pos_float.x ) / Main.PPU;
+								v.y = (int)( m_pos_float.y ) / Main.PPU;
 								gameObject.transform.position = v;
 					
 								m_hitGround = true;
@@ -1111,7 +1111,7 @@ public class MainCharacterScript : MonoBehaviour {
 											// Auto offset places the character one unit inside the
 											// new field's left edge, then 57.6 dots (16 × 3.6)
 											// further left, before the field's own offsets.
-											m_pos_float.x = (fieldScript.fieldOffsetX + 1) * 32;
+											m_pos_float.x = (fieldScript.fieldOffsetX + 1) * Main.PPU;
 										}
 										m_pos_float.x += beforeField.nextFieldJumpOfsX - 16*3.6f;
 										m_pos_float.y += beforeField.nextFieldJumpOfsY;
@@ -1122,7 +1122,7 @@ public class MainCharacterScript : MonoBehaviour {
 										{
 											// Mirror of the forward case: one unit inside the
 											// right edge, then 57.6 dots further right.
-											m_pos_float.x = (fieldScript.fieldWidth + fieldScript.fieldOffsetX - 1) * 32;
+											m_pos_float.x = (fieldScript.fieldWidth + fieldScript.fieldOffsetX - 1) * Main.PPU;
 										}
 										m_pos_float.x += beforeField.beforeFieldJumpOfsX + 16*3.6f;
 										m_pos_float.y += beforeField.beforeFieldJumpOfsY;
@@ -1134,8 +1134,8 @@ public class MainCharacterScript : MonoBehaviour {
 									Vector2 v;
 			
 									v = gameObject.transform.position;
-									v.x = (int)( m_pos_float.x ) / 32f;
-									v.y = (int)( m_pos_float.y ) / 32f;
+									v.x = (int)( m_pos_float.x ) / Main.PPU;
+									v.y = (int)( m_pos_float.y ) / Main.PPU;
 									gameObject.transform.position = v;
 								}
 							}
@@ -1161,8 +1161,8 @@ public class MainCharacterScript : MonoBehaviour {
 			Vector2 v;
 
 			v = gameObject.transform.position;
-			v.x = (int)( m_pos_float.x ) / 32f;
-			v.y = (int)( m_pos_float.y ) / 32f;
+			v.x = (int)( m_pos_float.x ) / Main.PPU;
+			v.y = (int)( m_pos_float.y ) / Main.PPU;
 			gameObject.transform.position = v;
 		}
 	}
@@ -1214,7 +1214,7 @@ public class MainCharacterScript : MonoBehaviour {
 			}
 
 			// 速度から仮移動後座標を推測
-			objRect = new Rect( objRect.xMin + m_v_float.x * VELOCITY_MUL / 32, objRect.yMin + m_v_float.y * VELOCITY_MUL / 32, objRect.width, objRect.height);
+			objRect = new Rect( objRect.xMin + m_v_float.x * VELOCITY_MUL / Main.PPU, objRect.yMin + m_v_float.y * VELOCITY_MUL / Main.PPU, objRect.width, objRect.height);
 
 			// Probe order matters: 0 top-left, 1 top-right, 2 bottom-left, 3 bottom-right, 4 and 5
 			// left and right 0.9 units above the bottom. Later checks refer to these indices.
@@ -1296,7 +1296,7 @@ public class MainCharacterScript : MonoBehaviour {
 										m_v_float.y = 0;
 										// Snaps the feet to three world units above the origin of
 										// the bottom-left probe cell.
-										m_pos_float.y = ( tilemap.CellToWorld( tilepos[2] ).y + 3.0f ) * 32;
+										m_pos_float.y = ( tilemap.CellToWorld( tilepos[2] ).y + 3.0f ) * Main.PPU;
 										m_hitGround = true;
 									}
 								}
@@ -1375,7 +1375,7 @@ public class MainCharacterScript : MonoBehaviour {
 									m_v_float.x = 0;
 									// ブロックの座標補正値を算出
 									// 左壁調整
-									m_pos_float.x = ( tilemap.CellToWorld( tilepos[2] ).x + 1.0f + (float)( objRect.width / 2 ) - 0.05f ) * 32;
+									m_pos_float.x = ( tilemap.CellToWorld( tilepos[2] ).x + 1.0f + (float)( objRect.width / 2 ) - 0.05f ) * Main.PPU;
 								}
 					
 								m_hitWall_left = true;
@@ -1408,7 +1408,7 @@ public class MainCharacterScript : MonoBehaviour {
 									m_v_float.x = 0;
 									// ブロックの座標補正値を算出
 									// 右壁調整
-									m_pos_float.x = ( tilemap.CellToWorld( tilepos[3] ).x - (float)( objRect.width / 2 ) + 0.05f ) * 32;
+									m_pos_float.x = ( tilemap.CellToWorld( tilepos[3] ).x - (float)( objRect.width / 2 ) + 0.05f ) * Main.PPU;
 								}
 					
 								m_hitWall_right = true;
