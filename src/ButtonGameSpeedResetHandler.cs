@@ -36,7 +36,7 @@ public class ButtonGameSpeedResetHandler : MonoBehaviour
 				Slider val = slider.GetComponent<Slider>();
 				if (val != null)
 				{
-					PlayerPrefs.SetFloat("velnotix_moroharun_game_speed", 1.0f);
+					PlayerPrefs.SetFloat(PlayerPrefsKey.gameSpeed, 1.0f);
 					val.value = 100;
 				}
 			}

@@ -109,7 +109,7 @@ public class ButtonStageListHandler : MonoBehaviour
             // 連続実行時に使用
             TitleScript.s_lastSelectedStageIndex = this.m_stageDataIndex;
             // 前回終了時選択ステージ名を保存する。
-            PlayerPrefs.SetInt("velnotix_moroharun_last_stage_index", TitleScript.s_lastSelectedStageIndex);
+            PlayerPrefs.SetInt(PlayerPrefsKey.lastStageIndex, TitleScript.s_lastSelectedStageIndex);
             // Saved right away so the choice survives the game closing, and is restored as the
             // last selected stage on the next launch.
             PlayerPrefs.Save();

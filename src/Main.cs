@@ -650,7 +650,7 @@ public class Main : MonoBehaviour
     {
         // Game speed comes from saved preferences and defaults to 1. It also scales the field time
         // extensions applied in Update.
-        Time.timeScale = PlayerPrefs.GetFloat("velnotix_moroharun_game_speed", 1);
+        Time.timeScale = PlayerPrefs.GetFloat(PlayerPrefsKey.gameSpeed, 1);
     }
     public static void ResetTimeScale()
     {
@@ -662,7 +662,7 @@ public class Main : MonoBehaviour
         AudioSource audioSource = GetComponent<AudioSource>();
         if (audioSource != null)
         {
-            audioSource.volume = PlayerPrefs.GetFloat("velnotix_moroharun_bgm_volume", 1);
+            audioSource.volume = PlayerPrefs.GetFloat(PlayerPrefsKey.bgmVolume, 1);
         }
         GameObject MainCharacterObject = GameObject.Find("MainCharacter");
         if (MainCharacterObject != null)
@@ -672,7 +672,7 @@ public class Main : MonoBehaviour
             {
                 foreach(var component in components)
                 {
-                    component.volume = PlayerPrefs.GetFloat("velnotix_moroharun_se_volume", 1);
+                    component.volume = PlayerPrefs.GetFloat(PlayerPrefsKey.seVolume, 1);
                 }
             }
         }

@@ -29,7 +29,7 @@ public class SliderBGMVolumeHandler : MonoBehaviour
             if (slider != null)
             {
                 // Defaults to 1.0 when no volume has been saved yet.
-                float value = PlayerPrefs.GetFloat("velnotix_moroharun_bgm_volume", 1.0f);
+                float value = PlayerPrefs.GetFloat(PlayerPrefsKey.bgmVolume, 1.0f);
 
                 //-------------------------------
                 // スライダー値を厳しく制限する
@@ -70,7 +70,7 @@ public class SliderBGMVolumeHandler : MonoBehaviour
                 Slider slider = sliderBGMVolumeGameObject.GetComponent<Slider>();
                 if(slider!=null)
                 {
-                    PlayerPrefs.SetFloat("velnotix_moroharun_bgm_volume", slider.value);
+                    PlayerPrefs.SetFloat(PlayerPrefsKey.bgmVolume, slider.value);
                     m_titleScript.UpdateVolume();
                 }
             }

@@ -29,7 +29,7 @@ public class SliderGameSpeedHandler : MonoBehaviour
             {
                 // The stored multiplier is scaled to percent for the slider, e.g. 1.0 becomes 100,
                 // and 1.5 becomes 150 before clamping.
-                float value = PlayerPrefs.GetFloat("velnotix_moroharun_game_speed", 1.0f) * 100.0f;
+                float value = PlayerPrefs.GetFloat(PlayerPrefsKey.gameSpeed, 1.0f) * 100.0f;
 
                 //-------------------------------
                 // スライダー値を厳しく制限する
@@ -72,7 +72,7 @@ public class SliderGameSpeedHandler : MonoBehaviour
                 {
                     // Turned back into a multiplier, e.g. 150 is saved as 1.5; the two conversions
                     // must stay opposites of each other.
-                    PlayerPrefs.SetFloat("velnotix_moroharun_game_speed", slider.value / 100.0f);
+                    PlayerPrefs.SetFloat(PlayerPrefsKey.gameSpeed, slider.value / 100.0f);
                 }
             }
         }

@@ -30,7 +30,7 @@ public class SliderSEVolumeHandler : MonoBehaviour, IPointerUpHandler
             Slider slider = sliderSEVolumeGameObject.GetComponent<Slider>();
             if (slider != null)
             {
-                float value = PlayerPrefs.GetFloat("velnotix_moroharun_se_volume", 1.0f);
+                float value = PlayerPrefs.GetFloat(PlayerPrefsKey.seVolume, 1.0f);
 
                 //-------------------------------
                 // スライダー値を厳しく制限する
@@ -76,7 +76,7 @@ public class SliderSEVolumeHandler : MonoBehaviour, IPointerUpHandler
                 {
                     // Saved on every change, not only on release, so the stored volume always
                     // matches the slider.
-                    PlayerPrefs.SetFloat("velnotix_moroharun_se_volume", slider.value);
+                    PlayerPrefs.SetFloat(PlayerPrefsKey.seVolume, slider.value);
 
                     // SE音量をリアルタイムに反映させる。
                     m_titleScript.UpdateVolume();

@@ -58,16 +58,16 @@ public class TitleScript : MonoBehaviour
 		AudioSource[] audioSources = GetComponents<AudioSource>();
 		if (audioSources != null && audioSources.Length >= 1)
 		{
-			audioSources[0].volume = PlayerPrefs.GetFloat("velnotix_moroharun_se_volume", 1.0f);
+			audioSources[0].volume = PlayerPrefs.GetFloat(PlayerPrefsKey.seVolume, 1.0f);
 		}
 		if (audioSources != null && audioSources.Length >= 2)
 		{
-			audioSources[1].volume = PlayerPrefs.GetFloat("velnotix_moroharun_bgm_volume", 1.0f);
+			audioSources[1].volume = PlayerPrefs.GetFloat(PlayerPrefsKey.bgmVolume, 1.0f);
 		}
 		GameObject canvasClosed = GameObject.Find("CanvasClosed");
 		if (canvasClosed != null)
 		{
-			canvasClosed.GetComponent<AudioSource>().volume = PlayerPrefs.GetFloat("velnotix_moroharun_bgm_volume", 1.0f);
+			canvasClosed.GetComponent<AudioSource>().volume = PlayerPrefs.GetFloat(PlayerPrefsKey.bgmVolume, 1.0f);
 		}
 	}
 
@@ -429,7 +429,7 @@ public class TitleScript : MonoBehaviour
 		s_initialized = true;
 		Main.ResetTimeScale();
 
-		s_lastSelectedStageIndex = PlayerPrefs.GetInt("velnotix_moroharun_last_stage_index", 0);
+		s_lastSelectedStageIndex = PlayerPrefs.GetInt(PlayerPrefsKey.lastStageIndex, 0);
 
 		m_stageSelectButtonBase = GameObject.Find("CanvasMain/PanelStageSelect/ScrollView/Viewport/Content/ButtonStageListBase");
 		m_stageSelectButtonBase.SetActive(false);
