@@ -142,8 +142,7 @@ public class AudioFileLoader {
 			Debug.Log(www.error);
 		} else {
 			// 取得した音声を再生する（非同期なので再生中に読み込んでいる感じ）
-			AudioClip temp = DownloadHandlerAudioClip.GetContent(www);
-			audioSource.clip = temp;
+			audioSource.clip = DownloadHandlerAudioClip.GetContent(www);
 			if (m_autoPlay)
 				audioSource.Play();
 		}

@@ -80,7 +80,7 @@ public class CameraScript : MonoBehaviour {
 		Vector2 bgpos;
 
 		// アスペクト比
-		float screenAspectRatio = (float)Screen.width / (float)Screen.height;
+		float screenAspectRatio = (float)Screen.width / Screen.height;
 
 		campos = transform.position;
 		if (oldScreenWidth != Screen.width || oldScreenHeight != Screen.height || forceUpdateFlag) {
@@ -93,7 +93,7 @@ public class CameraScript : MonoBehaviour {
 				fullScreenWidth = scrWidth;
 				fullScreenHeight = scrWidth / screenAspectRatio;
 				// Converts screen pixels to game pixels; panel sizes below divide by it.
-				screenscale = (scrWidth / (float)Screen.width);
+				screenscale = (scrWidth / Screen.width);
 			} else {
 				// Height is fitted, e.g. 480/32/2 = 7.5 units; on a 16:9 screen fullScreenWidth is
 				// 480×1.778 ≈ 853.
@@ -101,7 +101,7 @@ public class CameraScript : MonoBehaviour {
 				campos.x = ((scrWidth - Main.STD_SCREEN_WIDTH) / 2f) / Main.PPU;
 				fullScreenHeight = scrHeight;
 				fullScreenWidth = scrHeight * screenAspectRatio;
-				screenscale = (scrHeight / (float)Screen.height);
+				screenscale = (scrHeight / Screen.height);
 			}
 			// Zero for 640×480; a larger area shifts the camera by half the excess.
 			campos.y = ((scrHeight - Main.STD_SCREEN_HEIGHT) / 2f) / Main.PPU;
@@ -167,7 +167,7 @@ public class CameraScript : MonoBehaviour {
 				bgpos.x += campos.x;
 				bgpos.y += campos.y;
 
-				sprBackground.transform.position = (Vector3)bgpos;
+				sprBackground.transform.position = bgpos;
 			}
 		}
 

@@ -287,7 +287,6 @@ public class Main : MonoBehaviour
 
             if (updateText)
             {
-                updateText = true;
                 // The format string only shows minutes, so runs of one hour or more are shown as
                 // time over instead of wrapping.
                 if (timespan.Hours >= 1)
@@ -1422,8 +1421,7 @@ public class Main : MonoBehaviour
         }
         else
         {
-            AudioClip clip = DownloadHandlerAudioClip.GetContent(www);
-            audioSource.clip = clip;
+            audioSource.clip = DownloadHandlerAudioClip.GetContent(www);
             audioSource.Play();
         }
         www.Dispose();

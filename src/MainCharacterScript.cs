@@ -259,7 +259,7 @@ public class MainCharacterScript : MonoBehaviour {
 		}
 
 		// Sound slots are taken in component order and indexed by eSoundID.
-		m_audioSources = GetComponents<AudioSource>(); ;
+		m_audioSources = GetComponents<AudioSource>();
 
 		objMenuButton = GameObject.Find( "ButtonMenu" );
 		objCanvasMenu = GameObject.Find( "CanvasMenu" );
@@ -487,7 +487,7 @@ public class MainCharacterScript : MonoBehaviour {
 			{
 				if( float_SpeedMulCheckCmd != 0.0f )
 				{
-					m_speed = float_SpeedMulCheckCmd * RUN_SPEED;;
+					m_speed = float_SpeedMulCheckCmd * RUN_SPEED;
 				}
 				else
 				{
@@ -498,7 +498,7 @@ public class MainCharacterScript : MonoBehaviour {
 			{
 				if( float_SpeedMulCheckCmd != 0.0f )
 				{
-					m_speed = float_SpeedMulCheckCmd * RUN_SPEED;;
+					m_speed = float_SpeedMulCheckCmd * RUN_SPEED;
 				}
 				else
 				{
@@ -1269,8 +1269,8 @@ public class MainCharacterScript : MonoBehaviour {
 						{
 							check_speed_y = -0.1f;
 						}
-						Vector3Int p2_next = tilemap.WorldToCell( new Vector2( objRect.xMin, objRect.yMin - (float)check_speed_y ) );
-						Vector3Int p3_next = tilemap.WorldToCell( new Vector2( objRect.xMax, objRect.yMin - (float)check_speed_y ) );
+						Vector3Int p2_next = tilemap.WorldToCell( new Vector2( objRect.xMin, objRect.yMin - check_speed_y ) );
+						Vector3Int p3_next = tilemap.WorldToCell( new Vector2( objRect.xMax, objRect.yMin - check_speed_y ) );
 
 						// 着地する可能性がある場合
 						if( p2_next != tilepos[2] )
@@ -1375,7 +1375,7 @@ public class MainCharacterScript : MonoBehaviour {
 									m_v_float.x = 0;
 									// ブロックの座標補正値を算出
 									// 左壁調整
-									m_pos_float.x = ( tilemap.CellToWorld( tilepos[2] ).x + 1.0f + (float)( objRect.width / 2 ) - 0.05f ) * Main.PPU;
+									m_pos_float.x = ( tilemap.CellToWorld( tilepos[2] ).x + 1.0f + ( objRect.width / 2 ) - 0.05f ) * Main.PPU;
 								}
 					
 								m_hitWall_left = true;
@@ -1408,7 +1408,7 @@ public class MainCharacterScript : MonoBehaviour {
 									m_v_float.x = 0;
 									// ブロックの座標補正値を算出
 									// 右壁調整
-									m_pos_float.x = ( tilemap.CellToWorld( tilepos[3] ).x - (float)( objRect.width / 2 ) + 0.05f ) * Main.PPU;
+									m_pos_float.x = ( tilemap.CellToWorld( tilepos[3] ).x - ( objRect.width / 2 ) + 0.05f ) * Main.PPU;
 								}
 					
 								m_hitWall_right = true;
@@ -1459,7 +1459,6 @@ public class MainCharacterScript : MonoBehaviour {
 		SimpleMapMessage simpleMessage = Main.CurrentFieldSimpleMessage;
 		if( ( map != null ) && ( simpleMessage != null ) )
 		{
-			Collider2D collider2d = GetComponent<Collider2D>();
 			Tilemap tilemap = map.GetComponent<Tilemap>();
 
 			Vector2 currentPos = gameObject.transform.position;

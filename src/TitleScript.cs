@@ -673,7 +673,6 @@ public class TitleScript : MonoBehaviour
 			return;
 		}
 
-		int direction = 0;
 		bool keyright = false;
 		bool keyup = false;
 		bool keydown = false;
