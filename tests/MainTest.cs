@@ -8,7 +8,7 @@ using UnityEngine.UI;
 using UnityStandardAssets.CrossPlatformInput;
 using Xunit;
 
-// プレイ画面の仕事（T5、M1-M13）
+// プレイ画面の仕事
 public class MainTest : GameTest
 {
 	public const string Header = "MOROHARUN_STAGEFILE_v0.1";
@@ -46,7 +46,7 @@ public class MainTest : GameTest
 	}
 
 	[Fact]
-	public void T5_StartFadesOutThenPlaysTheChosenStage()
+	public void StartFadesOutThenPlaysTheChosenStage()
 	{
 		StartBehindCheck();
 		ToStageSelect();
@@ -68,7 +68,7 @@ public class MainTest : GameTest
 	private const string LoadedStage = Header + "\n読み込み\n*FIELD\n一\n12\n----------\n-------S--\nAAAAAAAAAAAA\nAAAAAAAA\n\n-W----------\nA#----------\n\n--+---------\n\n*FIELD\n二\nx\n----M-----\nAAAAAAAAAA\n\nWW\nAB\n";
 
 	[Fact]
-	public void M1_AStageIsLoadedIntoChainedFieldsFromTextAndFromAFile()
+	public void AStageIsLoadedIntoChainedFieldsFromTextAndFromAFile()
 	{
 		Play(LoadedStage, false);
 		Tilemap palette = TilemapOf("GridFieldBase", "Tilemap");
@@ -115,7 +115,7 @@ public class MainTest : GameTest
 	}
 
 	[Fact]
-	public void M2_TheOpeningFadesInAndTheTimerStartsWhenItEnds()
+	public void TheOpeningFadesInAndTheTimerStartsWhenItEnds()
 	{
 		Play(null, false);
 		Assert.Equal(Main.eGamePhase.Opening2, Main.GamePhaseIndex);
@@ -136,7 +136,7 @@ public class MainTest : GameTest
 	}
 
 	[Fact]
-	public void M3_ThePlayerRunsRightWalksWithControlJumpsHigherWhileHeldAndComesBackAfterFallingOut()
+	public void ThePlayerRunsRightWalksWithControlJumpsHigherWhileHeldAndComesBackAfterFallingOut()
 	{
 		Play(Stage("走る", Field("長い", 20, new string('-', 80), new string('-', 80), Ground(70), Ground(70))));
 		Run("wait 60");
@@ -161,7 +161,7 @@ public class MainTest : GameTest
 	}
 
 	[Fact]
-	public void M4_FieldsSwitchAtTheEdgesWithSplitsExtensionsAndTheSplitAgainstTheBest()
+	public void FieldsSwitchAtTheEdgesWithSplitsExtensionsAndTheSplitAgainstTheBest()
 	{
 		string stage = Stage("面", Flat("一", 20, 10), Flat("二", 20, 7), Flat("三", 20, 5));
 		PlayerPrefsKey.ScoreData best = new PlayerPrefsKey.ScoreData("");
@@ -193,7 +193,7 @@ public class MainTest : GameTest
 	}
 
 	[Fact]
-	public void M5_EnemiesStandOrFollowKnockThePlayerBackAndVanishWhenAttackedToNoLife()
+	public void EnemiesStandOrFollowKnockThePlayerBackAndVanishWhenAttackedToNoLife()
 	{
 		string row = "--M---------S-----------------S---------";
 		Play(Stage("敵", Field("敵の面", 20, new string('-', 40), row, Ground(40), Ground(40))));
@@ -222,7 +222,7 @@ public class MainTest : GameTest
 	}
 
 	[Fact]
-	public void M6_UpOnASignOpensTheMessageWindowAndReturnClosesIt()
+	public void UpOnASignOpensTheMessageWindowAndReturnClosesIt()
 	{
 		Play();
 		Run("hold UpArrow", "wait 3", "release UpArrow");
@@ -239,7 +239,7 @@ public class MainTest : GameTest
 	}
 
 	[Fact]
-	public void M7_TheTimerShowsTimeAndSecondsLeftInRedUnderTen()
+	public void TheTimerShowsTimeAndSecondsLeftInRedUnderTen()
 	{
 		Play();
 		Thread.Sleep(20);
@@ -259,7 +259,7 @@ public class MainTest : GameTest
 	}
 
 	[Fact]
-	public void M8_TheGoalShowsTheResultSavesTheRecordAndTheStageSelectShowsIt()
+	public void TheGoalShowsTheResultSavesTheRecordAndTheStageSelectShowsIt()
 	{
 		Play();
 		WaitFor(() => Main.GameResultVisible);
@@ -275,7 +275,7 @@ public class MainTest : GameTest
 	}
 
 	[Fact]
-	public void M9_TimeOverShowsTheSplitsAndTotalTimeOver()
+	public void TimeOverShowsTheSplitsAndTotalTimeOver()
 	{
 		Play(Stage("時間切れ", Flat("一", 20), Flat("二", 20)));
 		WaitFor(() => Main.CurrentFieldInfo.fieldName == "二");
@@ -291,7 +291,7 @@ public class MainTest : GameTest
 	}
 
 	[Fact]
-	public void M10_TheMenuPausesResumesRestartsAndGoesBackToTheTitle()
+	public void TheMenuPausesResumesRestartsAndGoesBackToTheTitle()
 	{
 		Play();
 		string shown = Run("press Escape", "show");
@@ -325,7 +325,7 @@ public class MainTest : GameTest
 	}
 
 	[Fact]
-	public void M11_GoingToTheBackgroundPausesWithTheMenu()
+	public void GoingToTheBackgroundPausesWithTheMenu()
 	{
 		Play();
 		string shown = Run("background", "show");
@@ -335,7 +335,7 @@ public class MainTest : GameTest
 	}
 
 	[Fact]
-	public void M12_TheCameraFollowsInsideTheFieldWrapsTheBackgroundAndShowsTheFade()
+	public void TheCameraFollowsInsideTheFieldWrapsTheBackgroundAndShowsTheFade()
 	{
 		Play(Stage("カメラ", Flat("広い", 60)), false);
 		Image panel = Find<Image>("PanelFade");
@@ -378,7 +378,7 @@ public class MainTest : GameTest
 	}
 
 	[Fact]
-	public void M13_TheGameSpeedOptionSetsTheTimeScaleInPlay()
+	public void TheGameSpeedOptionSetsTheTimeScaleInPlay()
 	{
 		StartBehindCheck();
 		Run("press Return", "wait 1", "click CanvasMain/PanelMainMenu/ButtonOption", "slide CanvasMain/PanelOption/SliderGameSpeed 200", "press Escape");

@@ -9,7 +9,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// タイトル画面の仕事（T1-T4、T6-T9）と、その元になる規則
+// タイトル画面の仕事と、その元になる規則
 public class TitleTest : GameTest
 {
 	private const string Header = "MOROHARUN_STAGEFILE_v0.1";
@@ -32,7 +32,7 @@ public class TitleTest : GameTest
 	}
 
 	[Fact]
-	public void T1_WithoutLicenceTheClosedPanelShowsTheNetworkMessageAndPlaysTheClosedMusic()
+	public void WithoutLicenceTheClosedPanelShowsTheNetworkMessageAndPlaysTheClosedMusic()
 	{
 		WriteFile("BGM/closed.wav", "");
 		Program.Start();
@@ -47,7 +47,7 @@ public class TitleTest : GameTest
 	[Theory]
 	[InlineData("Data/auth.txt")]
 	[InlineData("auth.txt")]
-	public void T1_AnAuthFileThatIsRefusedClosesWithoutTheNetworkMessage(string authPath)
+	public void AnAuthFileThatIsRefusedClosesWithoutTheNetworkMessage(string authPath)
 	{
 		WriteFile(authPath, "not the licence");
 		Program.Start();
@@ -57,7 +57,7 @@ public class TitleTest : GameTest
 	}
 
 	[Fact]
-	public void T2_AnyKeyOpensTheMainMenuWithTheButtonSound()
+	public void AnyKeyOpensTheMainMenuWithTheButtonSound()
 	{
 		StartBehindCheck();
 		Assert.Contains("focus: -", Run("wait 1", "show"));
@@ -82,7 +82,7 @@ public class TitleTest : GameTest
 	}
 
 	[Fact]
-	public void T3_TheStageListShowsTheChosenStageAndKeepsTheChoice()
+	public void TheStageListShowsTheChosenStageAndKeepsTheChoice()
 	{
 		WriteRecordedStage();
 		StartBehindCheck();
@@ -110,7 +110,7 @@ public class TitleTest : GameTest
 	}
 
 	[Fact]
-	public void T4_DeletingRecordsAsksFirstAndOkErasesAndSaves()
+	public void DeletingRecordsAsksFirstAndOkErasesAndSaves()
 	{
 		string key = WriteRecordedStage();
 		PlayerPrefs.SetInt("velnotix_moroharun_last_stage_index", 2);
@@ -134,7 +134,7 @@ public class TitleTest : GameTest
 	}
 
 	[Fact]
-	public void T6_OptionsSaveApplyAndSoundTheirValues()
+	public void OptionsSaveApplyAndSoundTheirValues()
 	{
 		StartBehindCheck();
 		Assert.Contains("focus: CanvasMain/PanelOption/SliderSEVolume", Run("press Return", "wait 1", "click CanvasMain/PanelMainMenu/ButtonOption", "wait 1", "show"));
@@ -162,7 +162,7 @@ public class TitleTest : GameTest
 	}
 
 	[Fact]
-	public void T7_ExitAsksTheApplicationToQuit()
+	public void ExitAsksTheApplicationToQuit()
 	{
 		StartBehindCheck();
 		Run("press Return", "wait 1");
@@ -171,7 +171,7 @@ public class TitleTest : GameTest
 	}
 
 	[Fact]
-	public void T8_AStageGivenAsTextJoinsTheList()
+	public void AStageGivenAsTextJoinsTheList()
 	{
 		StartBehindCheck();
 		ToStageSelect();
@@ -184,7 +184,7 @@ public class TitleTest : GameTest
 	}
 
 	[Fact]
-	public void T9_TheTitleMusicIsFoundByNameAndPlayedOnceLoaded()
+	public void TheTitleMusicIsFoundByNameAndPlayedOnceLoaded()
 	{
 		WriteFile("PersistentData/BGM/title.ogg", "");
 		StartBehindCheck();
